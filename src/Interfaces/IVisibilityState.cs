@@ -1,0 +1,8 @@
+namespace Interfaces
+{
+    public interface IVisibilityState
+    {
+        void Show();
+        void Hide();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Interfaces.Native
+{
+    public interface IWindowController
+    {
+        void Minimize();
+    }
+}
