@@ -98,22 +98,15 @@ namespace Tests
         public void ResponseIsWrappedUnderThePropertyName()
         {
             _reply = "[1,2]";
-            var log = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(log);
             var failed = false;
 
-            try
+            var log = DataTests.CaptureConsole(() =>
             {
                 Connection.Call<BaseResponse>("items", Url, null, handler: r => { }, requestFailureHandler: () => failed = true, showError: false);
                 RunFramesUntil(() => failed);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            });
 
-            Assert.Contains("\n{\"items\":[1,2]}", log.ToString());
+            Assert.Contains("\n{\"items\":[1,2]}", log);
         }
 
         [Theory]

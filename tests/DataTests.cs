@@ -10,7 +10,7 @@ namespace Tests
 {
     public class DataTests
     {
-        private static string CaptureConsole(Action action)
+        internal static string CaptureConsole(Action action)
         {
             var log = new StringWriter();
             var console = Console.Out;

@@ -44,8 +44,9 @@ namespace Tests
             Directory.CreateDirectory(folder);
             var random = new byte[padding];
             new Random(1).NextBytes(random);
-            File.WriteAllBytes(Path.Combine(folder, "DalmeVan.app"),
-                System.Text.Encoding.ASCII.GetBytes($"#!/bin/sh\necho \"DalmeVan app {version} started\"\nexit 0\n").Concat(random).ToArray());
+            using var app = File.Create(Path.Combine(folder, "DalmeVan.app"));
+            app.Write(System.Text.Encoding.ASCII.GetBytes($"#!/bin/sh\necho \"DalmeVan app {version} started\"\nexit 0\n"));
+            app.Write(random);
         }
 
         /// <summary>An earlier install: its version stored and its app in the data folder.</summary>

@@ -242,7 +242,7 @@ namespace Controllers
 
         private void GetDownloadableSize()
         {
-            HttpRequest request = new HttpRequest(new Uri(_downloadURL));
+            HttpRequest request = _sizeRequest = new HttpRequest(new Uri(_downloadURL));
             request.OnHeadersReceived += (httpRequest, response) =>
             {
                 var range = response.GetRange();
