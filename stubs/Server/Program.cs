@@ -28,7 +28,7 @@ namespace Server
 
         public static void Main(string[] args)
         {
-            var releases = args.Length > 0 ? args[0] : Path.Combine("stubs", "Server", "releases");
+            var releases = args.Length > 0 ? args[0] : "releases";
             var app = Start(releases);
             Console.WriteLine($"Serving {Path.GetFullPath(releases)}; Ctrl+C stops.");
             app.WaitForShutdown();
