@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -22,9 +21,6 @@ namespace Server
     public static class Program
     {
         private const string ContentRoute = "/static/app_files/versions/";
-
-        /// <summary>How many requests the servers have had since they started.</summary>
-        public static int Requests;
 
         public static void Main(string[] args)
         {
@@ -40,7 +36,6 @@ namespace Server
             var config = JObject.Parse(File.ReadAllText(configFile ?? Path.Combine(AppContext.BaseDirectory, "ServerConfig.json")));
             var apiUrl = new Uri((string)config["_localUrl"]);
             var key = (string)config["_localVersionToken"];
-            Requests = 0;
 
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
@@ -52,7 +47,6 @@ namespace Server
             var app = builder.Build();
             app.Run(async context =>
             {
-                Interlocked.Increment(ref Requests);
                 var path = context.Request.Path.Value ?? "";
                 var newest = Directory.GetDirectories(releases).Select(Path.GetFileName)
                     .OrderByDescending(v => v.Split('.').Select(n => int.TryParse(n, out var i) ? i : 0).Concat(new[] { 0, 0, 0 })
