@@ -34,7 +34,7 @@ namespace Player
 
             var config = ScriptableObject.CreateInstance<ServerConfig>();
             foreach (var setting in JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerConfig.json"))).Properties())
-                Serialize(config, setting.Name, setting.Value.ToObject(typeof(ServerConfig).GetField(setting.Name, BindingFlags.Instance | BindingFlags.NonPublic).FieldType));
+                Serialize(config, setting.Name, setting.Value.ToObject(Field(typeof(ServerConfig), setting.Name).FieldType));
             var context = Node<SceneContext>("SceneContext", root);
             var installer = context.gameObject.AddComponent<MainInstaller>();
             context.MonoInstallers.Add(installer);
@@ -179,12 +179,15 @@ namespace Player
             return state;
         }
 
-        private static void Serialize(object target, string field, object value)
+        private static void Serialize(object target, string field, object value) => Field(target.GetType(), field).SetValue(target, value);
+
+        /// <summary>The serialized field of that name, declared by the type or one of its base classes.</summary>
+        private static FieldInfo Field(Type type, string name)
         {
-            var type = target.GetType();
-            while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) == null)
+            FieldInfo field;
+            while ((field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)) == null)
                 type = type.BaseType;
-            type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+            return field;
         }
     }
 }

@@ -128,8 +128,9 @@ namespace BestHTTP
 
         private async Task Process()
         {
-            var timeout = new CancellationTokenSource(Timeout);
-            var token = CancellationTokenSource.CreateLinkedTokenSource(_abort.Token, timeout.Token).Token;
+            using var timeout = new CancellationTokenSource(Timeout);
+            using var linked = CancellationTokenSource.CreateLinkedTokenSource(_abort.Token, timeout.Token);
+            var token = linked.Token;
             var handler = new SocketsHttpHandler { ConnectTimeout = ConnectTimeout, UseCookies = false };
             if (HTTPManager.UseAlternateSSLDefaultValue)
                 handler.SslOptions.RemoteCertificateValidationCallback = (sender, certificate, chain, errors) => true;
@@ -151,7 +152,6 @@ namespace BestHTTP
                         response.Message = reply.ReasonPhrase;
                         foreach (var header in reply.Headers.Concat(reply.Content.Headers))
                             response.Headers[header.Key] = header.Value.ToList();
-                        Response = response;
                         if (OnHeadersReceived != null)
                         {
                             var delivered = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -188,11 +188,6 @@ namespace BestHTTP
                     : e is TaskCanceledException || e.InnerException is TimeoutException ? HTTPRequestStates.ConnectionTimedOut
                     : HTTPRequestStates.Error;
                 PlayerLoop.Post(() => Finish(state, null, state == HTTPRequestStates.Error ? e : null));
-            }
-            finally
-            {
-                timeout.Dispose();
-                handler.Dispose();
             }
         }
 
