@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using BestHTTP;
 using Newtonsoft.Json;
@@ -67,6 +69,10 @@ public static class Connection
             return;
         }
 
+        if (query != null)
+            url += (url.Contains("?") ? "&" : "?") + string.Join("&", query.Select(kvp =>
+                Uri.EscapeDataString(kvp.Key) + "=" + Uri.EscapeDataString(Convert.ToString(kvp.Value, CultureInfo.InvariantCulture))));
+
         var request = new HTTPRequest(new Uri(url), method);
         if (!string.IsNullOrEmpty(token))
             request.AddHeader("Authorization", "Token " + token);
@@ -110,7 +116,7 @@ public static class Connection
                             requestFailureHandler?.Invoke();
                             
                             if (showError)
-                                ShowError(parsedResponse.Error.DisplayMessage);
+                                ShowError(parsedResponse.Error?.DisplayMessage);
                         }
                     }
                     catch (Exception e)
@@ -150,7 +156,7 @@ public static class Connection
                     requestFailureHandler?.Invoke();
                     
                     if (showError)
-                        ShowError(errorResponse == null ? string.Empty : errorResponse.Error.DisplayMessage);
+                        ShowError(errorResponse == null ? string.Empty : errorResponse.Error?.DisplayMessage);
                 }
             };
 

@@ -70,18 +70,20 @@ namespace Tests
 
         [Theory]
         [InlineData(200, "{\"success\":false,\"errors\":{\"error_message\":\"No release\"}}", true)]
+        [InlineData(200, "{\"success\":false}", true)]
         [InlineData(500, "{}", true)]
         [InlineData(200, "{\"success\":true}", false)]
         public void FailuresReachTheFailureHandler(int status, string reply, bool network)
         {
             (_status, _reply) = (status, reply);
             Application.internetReachability = network ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
-            bool handled = false, failed = false;
+            var handled = false;
+            var failed = 0;
 
             try
             {
-                Connection.Call<BaseResponse>(null, Url, null, handler: r => handled = true, requestFailureHandler: () => failed = true, showError: false);
-                RunFramesUntil(() => failed);
+                Connection.Call<BaseResponse>(null, Url, null, handler: r => handled = true, requestFailureHandler: () => failed++);
+                RunFramesUntil(() => failed > 0);
                 Thread.Sleep(200);
             }
             finally
@@ -89,7 +91,7 @@ namespace Tests
                 Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             }
 
-            Assert.True(failed);
+            Assert.Equal(1, failed);
             Assert.False(handled);
             Assert.Equal(network ? 1 : 0, _requests);
         }

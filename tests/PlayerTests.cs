@@ -161,7 +161,7 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(4, "size Panel: 900x530")]
+        [InlineData(4, "size Panel: 900x630")]
         [InlineData(40, "size Panel: 900x760")]
         public void WhatsNewShowsTheNotesAndResizesThePanel(int noteLines, string resized)
         {

@@ -319,7 +319,12 @@ namespace Controllers
                 CreateNoWindow = false,
             };
 
-            new Process {StartInfo = install}.Start();
+            // Waited for, so the app is executable before the success screen offers "Launch".
+            using (var chmod = Process.Start(install))
+            {
+                chmod.StandardError.ReadToEnd();
+                chmod.WaitForExit();
+            }
         }
 
         public void Dispose()

@@ -200,7 +200,7 @@ namespace Views
                     }
                     else
                     {
-                        _panel.sizeDelta = _panelSize.SetY(_panelSize.y + descriptionHeight - 130);
+                        _panel.sizeDelta = _panelSize.SetY(_panelSize.y + descriptionHeight - 30);
                     }
                 });
             }
