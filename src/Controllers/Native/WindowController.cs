@@ -21,9 +21,9 @@ namespace Controllers.Native
 
         public void Minimize()
         {
-            bool fullScreenBoof = Screen.fullScreen;
+            bool wasFullScreen = Screen.fullScreen;
 
-            if (fullScreenBoof)
+            if (wasFullScreen)
             {
                 Screen.fullScreen = false;
             }
@@ -32,7 +32,7 @@ namespace Controllers.Native
             {
                 HideMacOsWindow();
                 _disposable?.Dispose();
-                if (fullScreenBoof)
+                if (wasFullScreen)
                 {
                     _disposable = Observable.EveryUpdate().Subscribe(__ =>
                     {
