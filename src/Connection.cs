@@ -55,7 +55,7 @@ public static class Connection
 
     }
     
-    private static void SendRequest<T>(string token, string responseProppertyName, string url, object postData, Dictionary<string, object> query = null, Dictionary<string, string> headers = null, HTTPMethods method = HTTPMethods.Get, Action<T> handler = null, Action requestFailureHandler = null, bool showError = true, bool modifyPath = true)
+    private static void SendRequest<T>(string token, string responsePropertyName, string url, object postData, Dictionary<string, object> query = null, Dictionary<string, string> headers = null, HTTPMethods method = HTTPMethods.Get, Action<T> handler = null, Action requestFailureHandler = null, bool showError = true, bool modifyPath = true)
         where T : BaseResponse
     {
         // With no network the request is never created: only the failure handler runs, and the
@@ -100,7 +100,7 @@ public static class Connection
 
                     try
                     {
-                        var parsedResponse = ParseResponse<T>(responseProppertyName, req, resp);
+                        var parsedResponse = ParseResponse<T>(responsePropertyName, req, resp);
 
                         // A 2xx status can still carry a failed body; IsSuccess on the parsed
                         // response decides which handler runs.
@@ -121,7 +121,7 @@ public static class Connection
                     }
                     catch (Exception e)
                     {
-                        Debug.LogError($"Error: {responseProppertyName}");
+                        Debug.LogError($"Error: {responsePropertyName}");
                         requestFailureHandler?.Invoke();
                         
                         if (showError)
@@ -141,7 +141,7 @@ public static class Connection
                         {
                             // A failure body that does not parse leaves errorResponse null, and an
                             // empty message is shown instead.
-                            errorResponse = ParseResponse<BaseResponse>(responseProppertyName, req, resp);
+                            errorResponse = ParseResponse<BaseResponse>(responsePropertyName, req, resp);
                         }
                         catch (Exception exc)
                         {
@@ -152,7 +152,7 @@ public static class Connection
                     }
 
                     Debug.LogError($"SOME_CONNECTION_FAIL{errorResponse == null}");
-                    Debug.LogError($"CODE   {responseProppertyName}");
+                    Debug.LogError($"CODE   {responsePropertyName}");
                     requestFailureHandler?.Invoke();
                     
                     if (showError)
@@ -206,13 +206,13 @@ public static class Connection
     /// With a property name the raw body is wrapped as an object member, e.g. [1,2] with "items"
     /// becomes {"items":[1,2]}.
     /// </summary>
-    private static T ParseResponse<T>(string proppertyName, HTTPRequest request, HTTPResponse response)
+    private static T ParseResponse<T>(string propertyName, HTTPRequest request, HTTPResponse response)
         where T : BaseResponse
     {
         string responseText = response?.DataAsText;
-        if (!string.IsNullOrEmpty(proppertyName))
+        if (!string.IsNullOrEmpty(propertyName))
         {
-            string json = "\"" + proppertyName + "\":";
+            string json = "\"" + propertyName + "\":";
             responseText = responseText.Insert(0, json);
             responseText += "}";
             // The opening brace is added after the closing one, so only the leading character is

@@ -292,9 +292,9 @@ namespace Controllers
             foreach (string fileName in fileEntries)
             {
                 string partialPath = fileName.Substring(0,fileName.LastIndexOf(Path.GetFileName(fileName)));
-                int subStringLenth = partialPath.Length - partialPath.LastIndexOf("MacOS");
+                int subStringLength = partialPath.Length - partialPath.LastIndexOf("MacOS");
 
-                if (string.IsNullOrEmpty(Path.GetExtension(fileName)) || Path.GetExtension(fileName).Equals(".app") || subStringLenth == 6)
+                if (string.IsNullOrEmpty(Path.GetExtension(fileName)) || Path.GetExtension(fileName).Equals(".app") || subStringLength == 6)
                 {
                     ProcessApp(fileName);
                 }
