@@ -60,12 +60,12 @@ namespace Controllers
             }, null);
         }
         
-        private void GetNumbersFromVersion(string version, out int number1, out int number2, out int number3)
+        private void GetNumbersFromVersion(string version, out int major, out int minor, out int patch)
         {
             var versionArray = version.Split('.');
-            int.TryParse(versionArray[0], out number1);
-            int.TryParse(versionArray[1], out number2);
-            int.TryParse(versionArray[2], out number3);
+            int.TryParse(versionArray[0], out major);
+            int.TryParse(versionArray[1], out minor);
+            int.TryParse(versionArray[2], out patch);
         }
         private void NewUpdateAvailable(ref AppVersionResponse response)
         {
