@@ -77,8 +77,7 @@ public static class Connection
         if (!string.IsNullOrEmpty(token))
             request.AddHeader("Authorization", "Token " + token);
         var requestBodyText = ProcessPostData(request, postData);
-        var postDataMessage = $"{requestBodyText}";
-        Log.InfoColor($"[{DateTime.Now.ToString()}] CALLING SERVER {url} \nBODY: {postDataMessage}", nameof(Connection), Color.magenta);
+        Log.InfoColor($"[{DateTime.Now.ToString()}] CALLING SERVER {url} \nBODY: {requestBodyText}", nameof(Connection), Color.magenta);
 
         if (headers != null)
             foreach (var kvp in headers)

@@ -236,7 +236,7 @@ namespace Controllers
         
         private void OnDownloadProgress(HttpRequest originalrequest, long downloaded, long downloadlength)
         {
-            float progress = (float) downloaded / (float) downloadlength;
+            float progress = (float) downloaded / downloadlength;
             _updateView.SetProgress(progress);
         }
 
